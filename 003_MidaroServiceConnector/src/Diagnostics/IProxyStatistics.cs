@@ -1,0 +1,10 @@
+namespace Midaro.ServiceConnector.Diagnostics
+{
+    /// <summary>
+    /// Running totals for the proxy.
+    /// </summary>
+    public interface IProxyStatistics
+    {
+        long BytesReceived { get; }
+    }
+}
