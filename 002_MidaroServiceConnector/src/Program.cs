@@ -30,6 +30,12 @@ namespace Midaro.ServiceConnector {
                         config.Initialize(service);
                         // Saving is disabled in the dialog opened from the command line.
                         config.SaveSettingsDisabled = true;
+                        // "/config:loc=XxY" opens the dialog where the dialog that restarted the program was.
+                        if(arg.StartsWith("/config:loc=", StringComparison.OrdinalIgnoreCase)) {
+                            string[] location = arg.Substring("/config:loc=".Length).Split('x');
+                            config.StartPosition = FormStartPosition.Manual;
+                            config.Location = new System.Drawing.Point(int.Parse(location[0]), int.Parse(location[1]));
+                        }
                         config.ShowDialog();
 
                         // don't start service in configuration mode
@@ -41,9 +47,9 @@ namespace Midaro.ServiceConnector {
                 window.Initialize(service);
                 Application.Run(window);
 
-                // Runs after the main window closes, asking the service to stop without forcing
-                // it.
-                service.StopServiceThread(forceStop: false);
+                // Runs after the main window closes, asking the service to stop as an external
+                // request.
+                service.StopServiceThread(internalRequest: false);
 
                 return 0;
 

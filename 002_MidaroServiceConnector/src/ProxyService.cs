@@ -206,15 +206,14 @@ namespace Midaro.ServiceConnector
         {
             _isTerminating = true;
 
-            // (1) Terminate any pending request handles (ones those haven't been completed yet).
+            // (1) Detach any pending request handles (ones those haven't been completed yet).
             if (null != _pool)
             {
                 // Only entries still waiting for a request are detached, so completing them does
-                // not re-arm them against a closed listener.
+                // not re-arm them against a closed listener. Closing the listener completes their
+                // BeginGetContext; their wait handles stay open, as Mono sets them then.
                 foreach (PoolEntry entry in _pool.Where(e => e != null && !e.IsCompleted))
                 {
-                    // Trigger terminate on blocks BeginGetContext
-                    entry.AsyncResult.AsyncWaitHandle.Close();
                     entry.CompletedChanged -= RecyclePoolEntry;
                 }
             }

@@ -202,12 +202,16 @@ namespace Midaro.ServiceConnector.Windows
 		/// <param name="e"></param>
 		private void btnOK_Click(object sender, EventArgs e)
 		{
-			// Setting DialogResult to None cancels the close that the button's OK result would
-			// otherwise trigger, so the dialog stays open with the error icons showing.
+			// The button has no DialogResult of its own, since Mono closes a modal dialog once one
+			// is set, even when reset to None. The dialog closes with OK only after a valid save,
+			// and stays open with the error icons showing otherwise.
 			if (!this.Validate())
 				this.DialogResult = DialogResult.None;
 			else
+			{
 				this.SaveSettings();
+				this.DialogResult = DialogResult.OK;
+			}
 		}
 
 		/// <summary>
@@ -379,7 +383,6 @@ namespace Midaro.ServiceConnector.Windows
 			// btnOK
 			// 
 			this.btnOK.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnOK.Location = new System.Drawing.Point(325, 334);
 			this.btnOK.Name = "btnOK";
 			this.btnOK.Size = new System.Drawing.Size(75, 23);

@@ -12,9 +12,9 @@ namespace Midaro.ServiceConnector.Windows {
 		/// <param name="provider">The provider.</param>
 		/// <param name="control">The control.</param>
 		public static void ClearErrors(this ErrorProvider provider, Control control) {
-			// Setting an empty message removes the error icon from the control and every
-			// descendant.
-			ToAll(control, ctrl => provider.SetError(ctrl, String.Empty));
+			// Clear removes every error icon of the provider. Setting an empty message on each
+			// descendant never ends under Mono, whose provider adds an icon control beside each one.
+			provider.Clear();
 		}
 
 		/// <summary>

@@ -41,7 +41,7 @@ namespace Midaro.ServiceConnector.Configuration
 
         /// <summary>
         /// The raw XML is captured first, because the base reader consumes it; a second reader over
-        /// the same text then feeds the base class.
+        /// the element without its children then feeds the base class.
         /// </summary>
         protected override void DeserializeElement(System.Xml.XmlReader reader, bool serializeCollectionKey)
         {
@@ -49,7 +49,7 @@ namespace Midaro.ServiceConnector.Configuration
             _elementXml.LoadXml(reader.ReadOuterXml());
 
             using (XmlReader elementReader = XmlDictionaryReader.CreateTextReader(
-                Encoding.UTF8.GetBytes(_elementXml.DocumentElement.OuterXml),
+                Encoding.UTF8.GetBytes(_elementXml.DocumentElement.CloneNode(false).OuterXml),
                 XmlDictionaryReaderQuotas.Max))
             {
                 // Moves onto the element node, which the base deserializer expects as its starting
@@ -57,6 +57,15 @@ namespace Midaro.ServiceConnector.Configuration
                 elementReader.Read();
                 base.DeserializeElement(elementReader, serializeCollectionKey);
             }
+        }
+
+        /// <summary>
+        /// Copies made for another configuration level keep the captured XML.
+        /// </summary>
+        protected override void Reset(ConfigurationElement parentElement)
+        {
+            base.Reset(parentElement);
+            _elementXml = ((CustomTypeElement)parentElement)._elementXml;
         }
 
         /// <summary>
