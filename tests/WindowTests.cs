@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -192,9 +191,6 @@ namespace Midaro.ServiceConnector.Tests
             finally
             {
                 service.Configuration.Listener.MaxConnection = 5;
-                // The loader's configuration knows the user's file that Save wrote.
-                File.Delete(((System.Configuration.Configuration)typeof(ConfigurationSectionLoader<ProxyConfiguration>)
-                    .GetField("_configuration", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).FilePath);
                 window.Do(window.Close);
             }
         }

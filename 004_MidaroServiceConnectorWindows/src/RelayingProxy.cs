@@ -330,7 +330,7 @@ namespace Midaro.ServiceConnector.Windows {
 			this.Controls.Add(this.btnLog);
 			this.Controls.Add(this.btnConfiguration);
 			this.Name = "RelayingProxy";
-			this.Text = "TerrainOnDemand Web Services Connector";
+			this.Text = "Web Services Connector";
 			this.ResumeLayout(false);
 			this.PerformLayout();
 		}
