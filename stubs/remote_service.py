@@ -7,6 +7,7 @@ certificate made with openssl at start. It answers:
   - ?SERVICE=WCS&REQUEST=GetCapabilities: a WCS capabilities document (application/vnd.ogc.wcs_xml)
     Their OnlineResource links point at this server's own address as the request reached it.
   - /secure...: Basic authentication (401 with WWW-Authenticate unless the right user and password come)
+  - /missing...: 404, as for a path the service does not have
   - any other path: text/plain data computed from the request's path and query.
 """
 import argparse
@@ -77,6 +78,8 @@ class Handler(BaseHTTPRequestHandler):
             return self.answer(200, content_type, template.format(base=base))
         if url.path.startswith("/secure") and self.headers.get("Authorization") != "Basic " + self.credentials:
             return self.answer(401, "text/plain", "Unauthorized\n", {"WWW-Authenticate": 'Basic realm="%s"' % self.realm})
+        if url.path.startswith("/missing"):
+            return self.answer(404, "text/plain", "no such path: %s\n" % url.path)
         self.answer(200, "text/plain; charset=utf-8", "scheme=%s\npath=%s\nquery=%s\n" % (self.scheme, url.path, url.query))
 
     def answer(self, status, content_type, text, headers=None):

@@ -9,6 +9,32 @@ using Xunit;
 
 namespace Midaro.ServiceConnector.Tests
 {
+    public class MissingSection : ConfigurationSection
+    {
+        [ConfigurationProperty("value")]
+        public string Value
+        {
+            get { return (string)this["value"]; }
+            set { this["value"] = value; }
+        }
+    }
+
+    public class SavedSection : MarshalByRefObject
+    {
+        public const string Name = "testGroup/missingSection";
+        private readonly ConfigurationSectionLoader<MissingSection> loader = new ConfigurationSectionLoader<MissingSection>(Name);
+
+        public string Value
+        {
+            get { return loader.GetSection().Value; }
+            set
+            {
+                loader.GetSection().Value = value;
+                loader.Save();
+            }
+        }
+    }
+
     public class ConfigurationTests
     {
         // A self-signed certificate, issued to CN=Registry Test.
@@ -56,6 +82,30 @@ namespace Midaro.ServiceConnector.Tests
             {
                 Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void ALoaderSavesTheSectionTheFileLacksAndRefreshReadsTheFileAgain()
+        {
+            ConfigurationSectionLoader<MissingSection> loader = new ConfigurationSectionLoader<MissingSection>(SavedSection.Name);
+            loader.GetSection().Value = "saved";
+            loader.Save();
+
+            // A fresh load, as at the next start, reads the section; an edit saved there is read
+            // here after Refresh.
+            AppDomain fresh = AppDomain.CreateDomain("next start", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                SavedSection saved = (SavedSection)fresh.CreateInstanceAndUnwrap(typeof(SavedSection).Assembly.FullName, typeof(SavedSection).FullName);
+                Assert.Equal("saved", saved.Value);
+                saved.Value = "edited";
+            }
+            finally
+            {
+                AppDomain.Unload(fresh);
+            }
+            loader.Refresh();
+            Assert.Equal("edited", loader.GetSection().Value);
         }
     }
 }

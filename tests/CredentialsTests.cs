@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Midaro.ServiceConnector.Common;
@@ -33,6 +34,9 @@ namespace Midaro.ServiceConnector.Tests
                 Assert.Equal(ProxyUIConfiguration.Current.CredentialsDialogElement.Caption, prompt.Text);
                 Assert.Equal(ProxyUIConfiguration.Current.CredentialsDialogElement.Message, prompt.lblMessage.Text);
                 Assert.False(prompt.lblIncorrect.Visible);
+                // A second request to the path waits for the prompt's outcome.
+                Task<HttpWebResponse> second = Task.Run(() => Relay.Get("/secure/data?c=3"));
+                Thread.Sleep(1000);
                 Answer(prompt, "user", "wrong");
 
                 prompt = Ui.WaitForForm<UserCredentialsForm>(prompt);
@@ -40,6 +44,7 @@ namespace Midaro.ServiceConnector.Tests
                 Assert.Equal("user", prompt.txtUser.Text);
                 Answer(prompt, "user", "secret");
                 Assert.Equal("scheme=http\npath=/secure/data\nquery=a=1\n", Relay.Body(await first));
+                Assert.Equal(HttpStatusCode.OK, Relay.Status(await second));
 
                 // The confirmed credentials serve the next request to the path without a prompt.
                 Assert.Equal(HttpStatusCode.OK, Relay.Status(Relay.Get("/secure/data?b=2")));

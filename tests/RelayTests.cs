@@ -20,6 +20,11 @@ namespace Midaro.ServiceConnector.Tests
                 Assert.Equal(HttpStatusCode.OK, response.StatusCode);
                 Assert.Equal("text/plain; charset=utf-8", response.ContentType);
                 Assert.Equal("scheme=http\npath=/some/path\nquery=x=1&y=two\n", Relay.Body(response));
+
+                // An error status of the remote comes back as it is, with its body.
+                response = Relay.Get("/missing/page");
+                Assert.Equal(HttpStatusCode.NotFound, response.StatusCode);
+                Assert.Equal("no such path: /missing/page\n", Relay.Body(response));
             }
             finally
             {

@@ -18,6 +18,11 @@ namespace Midaro.ServiceConnector.Tests
         {
             get { return ProxyConfiguration.Current.Listener.MaxConnection; }
         }
+
+        public string Address
+        {
+            get { return ProxyConfiguration.Current.Listener.Address; }
+        }
     }
 
     [Collection("remote")]
@@ -157,6 +162,12 @@ namespace Midaro.ServiceConnector.Tests
                 Windows.Configuration config = OpenConfiguration(window);
                 config.Do(() =>
                 {
+                    // The address is typed as a user types it: a character message for each key.
+                    TextBox address = config.Find<TextBox>("txtAddress");
+                    address.SelectAll();
+                    MethodInfo windowProcedure = typeof(TextBox).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
+                    foreach (char key in "http://localhost:8087/")
+                        windowProcedure.Invoke(address, new object[] { Message.Create(address.Handle, 0x0102, (IntPtr)key, IntPtr.Zero) });
                     config.Find<TextBox>("txtConnections").Text = "7";
                     config.Find<CheckBox>("chkAutostart").Checked = true;
                 });
@@ -168,7 +179,9 @@ namespace Midaro.ServiceConnector.Tests
                 AppDomain fresh = AppDomain.CreateDomain("next start", null, AppDomain.CurrentDomain.SetupInformation);
                 try
                 {
-                    Assert.Equal(7, ((SavedListener)fresh.CreateInstanceAndUnwrap(typeof(SavedListener).Assembly.FullName, typeof(SavedListener).FullName)).MaxConnection);
+                    SavedListener saved = (SavedListener)fresh.CreateInstanceAndUnwrap(typeof(SavedListener).Assembly.FullName, typeof(SavedListener).FullName);
+                    Assert.Equal(7, saved.MaxConnection);
+                    Assert.Equal("http://localhost:8087/", saved.Address);
                 }
                 finally
                 {
@@ -191,6 +204,7 @@ namespace Midaro.ServiceConnector.Tests
             finally
             {
                 service.Configuration.Listener.MaxConnection = 5;
+                service.Configuration.Listener.Address = "http://localhost:8085/";
                 window.Do(window.Close);
             }
         }

@@ -50,6 +50,10 @@ namespace Midaro.ServiceConnector
           foreach (XElement element in document.Descendants(onlineResourceName))
           {
             XAttribute  attribute = element.Attribute(xlinkNamespace + "href");
+            if (null == attribute)
+            {
+              continue;
+            }
             // Only the scheme, host and port come from the proxy request address; the path of the
             // original link is kept.
             string      newValue = new Uri(attribute.Value).ReplaceUriAuthority(proxyUrl);

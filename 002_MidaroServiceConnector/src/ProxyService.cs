@@ -131,7 +131,8 @@ namespace Midaro.ServiceConnector
             {
                 StopInternal();
 
-                if (null != _serviceThread)
+                // A failed start calls this on the service thread itself, which then ends on its own.
+                if (null != _serviceThread && _serviceThread != Thread.CurrentThread)
                     _serviceThread.Abort();
             }
             catch (Exception ex)
@@ -228,9 +229,8 @@ namespace Midaro.ServiceConnector
             // (3) Wait until all allocated threads are done
             const int maxTimeout = 20;
             int timeout = maxTimeout;
-            // The wait loop stops when either counter reaches zero or after 20 × 250 ms = 5
-            // seconds.
-            while (timeout > 0 && _listeningThreads > 0 && _processingThreads > 0)
+            // The wait loop stops when both counters reach zero or after 20 × 250 ms = 5 seconds.
+            while (timeout > 0 && (_listeningThreads > 0 || _processingThreads > 0))
             {
                 Thread.Sleep(250);
                 timeout--;
@@ -289,7 +289,8 @@ namespace Midaro.ServiceConnector
                 context = poolEntry.Listener.EndGetContext(asyncResult);
                 Guard.NotNull(context, "context");
                 
-                _statistics.BytesReceived += context.Request.ContentLength64;
+                lock (_statistics)
+                    _statistics.BytesReceived += context.Request.ContentLength64;
 
                 // Handle the request
                 Uri sourceRequestUri = context.Request.Url;
@@ -322,7 +323,8 @@ namespace Midaro.ServiceConnector
                 responseHandler.ProcessResponse(context, destinationResponse);
                 
                 // Update statistics
-                _statistics.BytesReceived += logData.Size = destinationResponse.ContentLength;
+                lock (_statistics)
+                    _statistics.BytesReceived += logData.Size = destinationResponse.ContentLength;
 
                 logData.ContentType = destinationResponse.ContentType;
                 logData.StatusCode = destinationResponse.StatusCode;
@@ -364,10 +366,9 @@ namespace Midaro.ServiceConnector
 
             // Entries are matched on the path component only, ignoring case. Scheme, host and
             // query are not compared.
-            ApplicationCredentialData credentials = _credentialsCache.Find(
-                acd => 0 == Uri.Compare(acd.Url, url, UriComponents.Path, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase));
-
-            return credentials;
+            lock (_credentialsCache)
+                return _credentialsCache.Find(
+                    acd => 0 == Uri.Compare(acd.Url, url, UriComponents.Path, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase));
         }
         /// <summary>
         /// Sets the credentials required.
@@ -389,7 +390,15 @@ namespace Midaro.ServiceConnector
             credentials.IsPasswordValid = null;
             credentials.IsFromCache = false;
             credentials.Credentials = null;
-            _credentialsCache.Add(credentials);
+            // A concurrent request for the same path may have added its entry meanwhile; that one
+            // is shared.
+            lock (_credentialsCache)
+            {
+                ApplicationCredentialData existing = GetCachedCredentials(url);
+                if (null != existing)
+                    return existing;
+                _credentialsCache.Add(credentials);
+            }
             
             return credentials;
         }
@@ -445,10 +454,12 @@ namespace Midaro.ServiceConnector
             
             // This is checked again after the wait because another request may have confirmed a
             // valid password for the same entry while this one was blocked. In that case no dialog
-            // is shown.
+            // is shown, and the gate is released at once.
             if (null != applicationCredentialData.IsPasswordValid && applicationCredentialData.IsPasswordValid.Value)
             {
                     Debug.Assert(null != applicationCredentialData.Credentials);
+                    _requestingCredentialsEventBlockerId = Guid.Empty;
+                    _requestingCredentialsEvent.Set();
                     return applicationCredentialData.Credentials;
             }
             
@@ -513,7 +524,8 @@ namespace Midaro.ServiceConnector
             applicationCredentialData.PasswordConfirmationRequired = false;
             
             // This releases the gate taken in GetCredentials so the next waiting request can show
-            // the dialog.
+            // the dialog. A retry of this request then waits for the gate like any other.
+            _requestingCredentialsEventBlockerId = Guid.Empty;
             _requestingCredentialsEvent.Set();
         }
         /// <summary>
@@ -587,13 +599,17 @@ namespace Midaro.ServiceConnector
                             applicationCredentialData.IsPasswordValid = false;
                         }
                         
+                        destinationResponse.Close();
                         continue;
                     }
                     
-                    // Other web errors are logged but not returned. Control falls through to the
-                    // next loop pass and retries until the attempt limit throws.
+                    // Other web errors are logged. An error status of the server is returned as its
+                    // response; without one, control falls through to the next loop pass and
+                    // retries until the attempt limit throws.
                     Log.Debug("Exception thrown while receiving response from '{0}'. Exception: {1}.", realUrl, webEx.ToString());
                     ExceptionHandler.HandleException(webEx);
+                    if (null != destinationResponse)
+                        return destinationResponse;
                 }
                 catch (Exception ex)
                 {

@@ -415,7 +415,7 @@ namespace Midaro.ServiceConnector.Windows
 			this.txtAddress.Location = new System.Drawing.Point(141, 128);
 			this.txtAddress.MaxLength = 256;
 			this.txtAddress.Name = "txtAddress";
-			this.txtAddress.ReadOnly = true;
+			this.txtAddress.ReadOnly = false;
 			this.txtAddress.Size = new System.Drawing.Size(340, 21);
 			this.txtAddress.TabIndex = 6;
 			this.txtAddress.TextChanged += new System.EventHandler(this.Settings_TextChanged);

@@ -54,19 +54,38 @@ namespace Midaro.ServiceConnector.Configuration
             {
                 section = (T)this.Configuration.GetSection(SectionName);
                 if (null == section)
-                    section = new T();
+                    AddSection(section = new T());
                 Section = section;
             }
             return section;
         }
 
         /// <summary>
-        /// Clears the cache so the next GetSection reads again; the open Configuration object
-        /// itself is not reopened.
+        /// Adds the section, and the groups of its path that are missing, to the configuration,
+        /// so that Save writes it.
+        /// </summary>
+        private void AddSection(T section)
+        {
+            string[] names = SectionName.Split('/');
+            ConfigurationSectionGroup group = this.Configuration.RootSectionGroup;
+            for (int i = 0; i < names.Length - 1; i++)
+            {
+                if (null == group.SectionGroups[names[i]])
+                    group.SectionGroups.Add(names[i], new ConfigurationSectionGroup());
+                group = group.SectionGroups[names[i]];
+            }
+            section.SectionInformation.AllowExeDefinition = ConfigurationAllowExeDefinition.MachineToLocalUser;
+            group.Sections.Add(names[names.Length - 1], section);
+        }
+
+        /// <summary>
+        /// Clears the cache and closes the open Configuration object, so the next GetSection reads
+        /// the files again.
         /// </summary>
         public void Refresh()
         {
             ConfigurationManager.RefreshSection(SectionName);
+            _configuration = null;
             Section = default(T);
         }
 

@@ -39,7 +39,7 @@ namespace Midaro.ServiceConnector.Security
         public static void AddShield(Button button)
         {
             button.FlatStyle = FlatStyle.System;
-            User32.SendMessage(button.Handle, (uint)0x160C, System.IntPtr.Zero, new System.IntPtr(0xFFFFFFFF));
+            User32.SendMessage(button.Handle, (uint)0x160C, System.IntPtr.Zero, new System.IntPtr(-1));
         }
 
         /// <summary>

@@ -47,8 +47,8 @@ namespace Midaro.ServiceConnector.Win32
                     securityDescriptor
                     );
 
-                // The structure holds two string pointers; StructureToPtr allocates them without
-                // freeing, and only the block itself is freed below.
+                // The structure holds two string pointers; StructureToPtr allocates them, and
+                // DestroyStructure frees them below before the block itself.
                 nativePointer = Marshal.AllocCoTaskMem(Marshal.SizeOf(nativeStructure.GetType()));
                 Marshal.StructureToPtr(nativeStructure, nativePointer, false);
 
@@ -69,6 +69,8 @@ namespace Midaro.ServiceConnector.Win32
             finally
             {
                 // Runs even if allocation never happened; freeing a zero pointer does nothing.
+                if (IntPtr.Zero != nativePointer)
+                    Marshal.DestroyStructure(nativePointer, typeof(HttpApi.HTTP_SERVICE_CONFIG_URLACL_SET));
                 Marshal.FreeCoTaskMem(nativePointer);
 
                 // Every HttpInitialize is paired with HttpTerminate using the same flag, including
@@ -141,6 +143,8 @@ namespace Midaro.ServiceConnector.Win32
             }
             finally
             {
+                if (IntPtr.Zero != nativePointer)
+                    Marshal.DestroyStructure(nativePointer, typeof(HttpApi.HTTP_SERVICE_CONFIG_URLACL_SET));
                 Marshal.FreeCoTaskMem(nativePointer);
 
                 nativeResult = HttpApi.HttpTerminate(HttpApi.HttpInitializeFlags.HTTP_INITIALIZE_CONFIG, IntPtr.Zero);
