@@ -33,13 +33,13 @@ namespace Midaro.ServiceConnector.Security
         }
 
         /// <summary>
-        /// System flat style is needed for the button to draw the shield; 0x160C equals
-        /// User32.BCM_SETSHIELD and the nonzero lParam turns it on.
+        /// System flat style is needed for the button to draw the shield; the nonzero lParam of
+        /// BCM_SETSHIELD turns it on.
         /// </summary>
         public static void AddShield(Button button)
         {
             button.FlatStyle = FlatStyle.System;
-            User32.SendMessage(button.Handle, (uint)0x160C, System.IntPtr.Zero, new System.IntPtr(-1));
+            User32.SendMessage(button.Handle, (uint)User32.BCM_SETSHIELD, System.IntPtr.Zero, new System.IntPtr(-1));
         }
 
         /// <summary>
@@ -57,8 +57,7 @@ namespace Midaro.ServiceConnector.Security
 
             try
             {
-                Process p = Process.Start(startInfo);
-                return p;
+                return Process.Start(startInfo);
             }
             catch (Win32Exception)
             {

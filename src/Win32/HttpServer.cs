@@ -59,9 +59,11 @@ namespace Midaro.ServiceConnector.Win32
                     Marshal.SizeOf(nativeStructure),
                     IntPtr.Zero
                     );
-                GuardNativeResult(nativeResult, "HttpApi.HttpDeleteServiceConfiguration", 0, 5);
+                GuardNativeResult(nativeResult, "HttpApi.HttpDeleteServiceConfiguration",
+                    (uint)HttpApi.HttpSetServiceConfigurationResults.NoError,
+                    (uint)HttpApi.HttpSetServiceConfigurationResults.AccessDenied);
 
-                if (nativeResult == 5)
+                if (nativeResult == (uint)HttpApi.HttpSetServiceConfigurationResults.AccessDenied)
                 {
                     throw new SecurityException("Unable to delete url reservation. Access denied.");
                 }
@@ -109,11 +111,14 @@ namespace Midaro.ServiceConnector.Win32
                     Marshal.SizeOf(nativeStructure),
                     IntPtr.Zero
                     );
-                // 183 means a reservation already exists; it is deleted and set again so the new
-                // descriptor wins instead of keeping the old one.
-                GuardNativeResult(nativeResult, "HttpApi.HttpSetServiceConfiguration", 183, 5, 0);
+                // A reservation that already exists is deleted and set again, so the new descriptor
+                // wins instead of keeping the old one.
+                GuardNativeResult(nativeResult, "HttpApi.HttpSetServiceConfiguration",
+                    (uint)HttpApi.HttpSetServiceConfigurationResults.AlreadyExists,
+                    (uint)HttpApi.HttpSetServiceConfigurationResults.AccessDenied,
+                    (uint)HttpApi.HttpSetServiceConfigurationResults.NoError);
 
-                if (nativeResult == 183)
+                if (nativeResult == (uint)HttpApi.HttpSetServiceConfigurationResults.AlreadyExists)
                 {
                     nativeResult = HttpApi.HttpDeleteServiceConfiguration(
                         IntPtr.Zero,
@@ -131,12 +136,15 @@ namespace Midaro.ServiceConnector.Win32
                         Marshal.SizeOf(nativeStructure),
                         IntPtr.Zero
                         );
-                    GuardNativeResult(nativeResult, "HttpApi.HttpSetServiceConfiguration", 183, 5, 0);
+                    GuardNativeResult(nativeResult, "HttpApi.HttpSetServiceConfiguration",
+                        (uint)HttpApi.HttpSetServiceConfigurationResults.AlreadyExists,
+                        (uint)HttpApi.HttpSetServiceConfigurationResults.AccessDenied,
+                        (uint)HttpApi.HttpSetServiceConfigurationResults.NoError);
                 }
 
                 // Checked after the possible retry, so access denied from either set call becomes
                 // a SecurityException.
-                if (nativeResult == 5)
+                if (nativeResult == (uint)HttpApi.HttpSetServiceConfigurationResults.AccessDenied)
                 {
                     throw new SecurityException("Unable to create url reservation. Access denied.");
                 }
@@ -160,9 +168,9 @@ namespace Midaro.ServiceConnector.Win32
         {
             DiscretionaryAcl dacl = new DiscretionaryAcl(false, false, userAccounts.Length);
 
-            foreach (string offset in userAccounts)
+            foreach (string userAccount in userAccounts)
             {
-                SecurityIdentifier sid = new SecurityIdentifier(offset);
+                SecurityIdentifier sid = new SecurityIdentifier(userAccount);
                 // 536870912 is 0x20000000, the generic execute right.
                 dacl.AddAccess(AccessControlType.Allow, sid, 536870912, InheritanceFlags.None, PropagationFlags.None);
             }
@@ -174,7 +182,7 @@ namespace Midaro.ServiceConnector.Win32
 
         private static void GuardNativeResult(uint nativeResult, string nativeMethod)
         {
-            GuardNativeResult(nativeResult, nativeMethod, 0u);
+            GuardNativeResult(nativeResult, nativeMethod, (uint)HttpApi.HttpSetServiceConfigurationResults.NoError);
         }
 
         /// <summary>
