@@ -22,7 +22,7 @@ using Midaro.ServiceConnector.Windows;
 namespace Midaro.ServiceConnector
 {
     /// <summary>
-    /// Represents effectivvely a proxy service.
+    /// Represents effectively a proxy service.
     /// </summary>
     internal class ProxyService: IRelayProxy
     {
@@ -39,7 +39,7 @@ namespace Midaro.ServiceConnector
         /// </summary>
         private UserCredentialsDialog _credentialsDialog = null;
         /// <summary>
-        /// Contains the applicaation credentials cache.
+        /// Contains the application credentials cache.
         /// </summary>
         private List<ApplicationCredentialData> _credentialsCache = new List<ApplicationCredentialData>();
 
@@ -154,7 +154,7 @@ namespace Midaro.ServiceConnector
                 
                 ProxyConfiguration configuration = Configuration;
 
-                // Validate the address against listeres
+                // Validate the address against listeners
                 Uri listenerAddress;
                 // The listener prefix must be an absolute loopback URI, or startup throws and the
                 // service is stopped.
@@ -556,14 +556,14 @@ namespace Midaro.ServiceConnector
 
                     requestRetryCount++;
 
-                    WebRequest proxy = WebRequest.Create(realUrl);
+                    WebRequest request = WebRequest.Create(realUrl);
                     if (null != applicationCredentialData)
-                        proxy.Credentials = GetCredentials(credentialsRequestId, applicationCredentialData);
+                        request.Credentials = GetCredentials(credentialsRequestId, applicationCredentialData);
                     
-                    if (null != proxy.Credentials)
-                        Log.Debug("Request under '{0}' credentials.", ((NetworkCredential)proxy.Credentials).UserName);
+                    if (null != request.Credentials)
+                        Log.Debug("Request under '{0}' credentials.", ((NetworkCredential)request.Credentials).UserName);
                     
-                    destinationResponse = (HttpWebResponse)proxy.GetResponse();
+                    destinationResponse = (HttpWebResponse)request.GetResponse();
                     
                     // Any successful response counts as proof that the supplied password is valid.
                     // The finally block then stores the credentials through ConfirmCredentials.
@@ -734,7 +734,7 @@ namespace Midaro.ServiceConnector
             // This callback is added to the process-wide ServicePointManager list, so every
             // outbound TLS connection in the process passes through it. Each call to StartInternal
             // adds another copy.
-            ServicePointManager.ServerCertificateValidationCallback += ((object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors policyErrors) =>
+            ServicePointManager.ServerCertificateValidationCallback += ((object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors policyErrors) =>
             {
                 // Certificates without policy errors are always accepted. The configured validator
                 // and the user are consulted only for failing ones.
@@ -815,10 +815,10 @@ namespace Midaro.ServiceConnector
 
             foreach (ResponseHandlerElement entry in configuration)
             {
-                Type handler = Type.GetType(entry.Type);
-                Guard.NotNull(handler, string.Format("Handler type {0} cannot be loaded.", entry.Type));
+                Type handlerType = Type.GetType(entry.Type);
+                Guard.NotNull(handlerType, string.Format("Handler type {0} cannot be loaded.", entry.Type));
                 
-                HttpResponseHandler responseHandler = (HttpResponseHandler)Activator.CreateInstance(handler);
+                HttpResponseHandler responseHandler = (HttpResponseHandler)Activator.CreateInstance(handlerType);
                 
                 foreach (ContentTypeElement contentType in entry.ContentTypes)
                 {

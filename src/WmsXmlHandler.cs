@@ -23,9 +23,7 @@ namespace Midaro.ServiceConnector
       Guard.NotNull(context, "context");
       Guard.NotNull(realResponse, "realResponse");
 
-      Stream inputStream = realResponse.GetResponseStream();
-
-      this.ReplaceUrlInXml(inputStream, context.Response.OutputStream, context.Request.Url);
+      this.ReplaceUrlInXml(realResponse.GetResponseStream(), context.Response.OutputStream, context.Request.Url);
     }
 
     private void ReplaceUrlInXml(Stream sourceStream, Stream destinationStream, Uri proxyUrl)
@@ -46,7 +44,7 @@ namespace Midaro.ServiceConnector
         {
           XNamespace  ns = namespaces[index];
           // WMS elements carry no namespace, so the bare local name is used for them.
-          onlineResourceName = (XNamespace)null != ns ? ns + "OnlineResource" : "OnlineResource";
+          onlineResourceName = null != ns ? ns + "OnlineResource" : "OnlineResource";
           foreach (XElement element in document.Descendants(onlineResourceName))
           {
             XAttribute  attribute = element.Attribute(xlinkNamespace + "href");
