@@ -3,7 +3,8 @@ using System;
 namespace Midaro.ServiceConnector.Diagnostics
 {
     /// <summary>
-    /// Argument checks; each failure puts only the argument name in the exception.
+    /// Argument checks; each failure puts only the argument name, or for True the message, in the
+    /// exception.
     /// </summary>
     public static class Guard
     {
@@ -21,10 +22,10 @@ namespace Midaro.ServiceConnector.Diagnostics
                 throw new ArgumentNullException(argumentName);
         }
 
-        public static void True(bool condition, string argumentName)
+        public static void True(bool condition, string message)
         {
             if (!condition)
-                throw new ArgumentException(argumentName);
+                throw new ArgumentException(message);
         }
 
         public static void NotEmpty(Guid instance, string argumentName)
