@@ -590,8 +590,8 @@ namespace Midaro.ServiceConnector.Windows
 		protected System.Windows.Forms.Label lblBannerTitle;
 		private System.Windows.Forms.PictureBox picWarning;
 		private System.Windows.Forms.Label lblTitle;
-		private System.Windows.Forms.Label label2;
-		private Bevel bevel1;
+		private System.Windows.Forms.Label lblExplanation;
+		private Bevel bvlTitle;
 		private System.Windows.Forms.Button btnCancel;
 		private System.Windows.Forms.Button btnOK;
 		private Bevel bvlBottom;
@@ -670,8 +670,8 @@ namespace Midaro.ServiceConnector.Windows
 			this.lblBannerTitle = new System.Windows.Forms.Label();
 			this.picWarning = new System.Windows.Forms.PictureBox();
 			this.lblTitle = new System.Windows.Forms.Label();
-			this.label2 = new System.Windows.Forms.Label();
-			this.bevel1 = new Bevel();
+			this.lblExplanation = new System.Windows.Forms.Label();
+			this.bvlTitle = new Bevel();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.btnOK = new System.Windows.Forms.Button();
 			this.bvlBottom = new Bevel();
@@ -728,21 +728,21 @@ namespace Midaro.ServiceConnector.Windows
 			this.lblTitle.TabIndex = 3;
 			this.lblTitle.Text = "There is a problem with website's security certificate.";
 			// 
-			// label2
+			// lblExplanation
 			// 
-			this.label2.Location = new System.Drawing.Point(62, 257);
-			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(419, 32);
-			this.label2.TabIndex = 7;
-			this.label2.Text = "Security certificate problems may indicate an attempt to fool you or intercept any data you send to the server.";
+			this.lblExplanation.Location = new System.Drawing.Point(62, 257);
+			this.lblExplanation.Name = "lblExplanation";
+			this.lblExplanation.Size = new System.Drawing.Size(419, 32);
+			this.lblExplanation.TabIndex = 7;
+			this.lblExplanation.Text = "Security certificate problems may indicate an attempt to fool you or intercept any data you send to the server.";
 			// 
-			// bevel1
+			// bvlTitle
 			// 
-			this.bevel1.Location = new System.Drawing.Point(65, 117);
-			this.bevel1.Name = "bevel1";
-			this.bevel1.Size = new System.Drawing.Size(419, 10);
-			this.bevel1.TabIndex = 4;
-			this.bevel1.Text = "bevel1";
+			this.bvlTitle.Location = new System.Drawing.Point(65, 117);
+			this.bvlTitle.Name = "bvlTitle";
+			this.bvlTitle.Size = new System.Drawing.Size(419, 10);
+			this.bvlTitle.TabIndex = 4;
+			this.bvlTitle.Text = "bevel1";
 			// 
 			// btnCancel
 			// 
@@ -823,8 +823,8 @@ namespace Midaro.ServiceConnector.Windows
 			this.Controls.Add(this.btnViewCertificate);
 			this.Controls.Add(this.btnOK);
 			this.Controls.Add(this.bvlBottom);
-			this.Controls.Add(this.bevel1);
-			this.Controls.Add(this.label2);
+			this.Controls.Add(this.bvlTitle);
+			this.Controls.Add(this.lblExplanation);
 			this.Controls.Add(this.lblTitle);
 			this.Controls.Add(this.picWarning);
 			this.Controls.Add(this.picBanner);
